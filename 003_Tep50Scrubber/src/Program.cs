@@ -1,0 +1,214 @@
+using System;
+using System.Linq;
+using System.IO;
+
+namespace Tep50Scrubber
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            Console.WriteLine("Attempting to clean up old installations...");
+            string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            DirectoryInfo desktop = new DirectoryInfo(desktopPath);
+            FileInfo[] files = desktop.GetFiles();
+            foreach (FileInfo file in files)
+            {
+                try
+                {
+                    // Matching is a case-insensitive substring test on the whole file name, so it
+                    // covers any file type on the desktop, not only shortcuts.
+                    if ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().Contains("tep")) && (!file.Name.ToLower().Contains("interrupter programmer")))
+                        continue;
+                    // This rebuilds the full path from the folder and the name, which gives the
+                    // same result as file.FullName.
+                    string path = Path.Combine(desktopPath, file.Name);
+                    // File.Exists returns false for paths it cannot access, so the delete is only
+                    // tried on visible files. Any exception from the delete is swallowed so the
+                    // loop carries on with the next file.
+                    if (File.Exists(path))
+                        File.Delete(path);
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            // This repeats the desktop pass for the shared desktop. Deleting there can fail
+            // without admin rights, and such failures are swallowed per file.
+            desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+            desktop = new DirectoryInfo(desktopPath);
+            files = desktop.GetFiles();
+            foreach (FileInfo file in files)
+            {
+                try
+                {
+                    if ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().Contains("tep")) && (!file.Name.ToLower().Contains("interrupter programmer")))
+                        continue;
+                    string path = Path.Combine(desktopPath, file.Name);
+                    if (File.Exists(path))
+                        File.Delete(path);
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            string programsPath = "";
+            // Pass 0 handles the "Interrupter Programmer" name and pass 1 handles "TEP50
+            // Programmer". Each pass checks both the per-user and the all-users program menu.
+            for (int programType = 0; programType < 2; programType++)
+            {
+                string programName = programType == 0 ? "Interrupter Programmer" : "TEP50 Programmer";
+                programsPath = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
+                try
+                {
+                    string shortcutPath = Path.Combine(programsPath, programName);
+                    // Directory.Delete without the recursive flag removes only an empty folder. A
+                    // folder that still holds links throws, and it is left in place silently.
+                    if (Directory.Exists(shortcutPath))
+                        Directory.Delete(shortcutPath);
+                }
+                catch (Exception)
+                {
+                }
+
+                programsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms);
+                try
+                {
+                    string shortcutPath = Path.Combine(programsPath, programName);
+                    if (Directory.Exists(shortcutPath))
+                        Directory.Delete(shortcutPath);
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            for (int programType = 0; programType < 2; programType++)
+            {
+                // One try block covers every location in this pass. The first exception skips all
+                // remaining locations for this program name, but the next pass still runs.
+                try
+                {
+                    programsPath = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
+                    string programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
+                    // Each root is checked twice: once under the vendor subfolder and once
+                    // directly at the root.
+                    string shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                    shortcutPath = Path.Combine(programsPath, programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+
+                    programsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms);
+                    // The name is reassigned to the same value it already holds, so it matches
+                    // what was set above.
+                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
+                    shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                    shortcutPath = Path.Combine(programsPath, programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+
+                    programsPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
+                    shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                    shortcutPath = Path.Combine(programsPath, programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+
+                    programsPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
+                    shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                    shortcutPath = Path.Combine(programsPath, programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+
+                    programsPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
+                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
+                    shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                    // StartMenu does not include the Programs level, so this case is built by
+                    // hand. For example, it checks StartMenu\Programs\<vendor>\TEP50
+                    // Programmer.lnk.
+                    shortcutPath = Path.Combine(programsPath, @"Programs\Contoso Instruments", programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                    shortcutPath = Path.Combine(programsPath, programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+
+                    programsPath = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
+                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
+                    shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                    shortcutPath = Path.Combine(programsPath, programName);
+                    if (File.Exists(shortcutPath))
+                        File.Delete(shortcutPath);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            try
+            {
+                // These paths have no drive letter, so they resolve against the root of the
+                // current drive rather than a fixed drive. The link name used here differs from
+                // the names used in the loops above.
+                string shortcutPath = @"\Documents and Settings\All Users\Start Menu\Programs\Contoso Instruments\TEP interrupter programmer.lnk";
+                if (File.Exists(shortcutPath))
+                    File.Delete(shortcutPath);
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
+                string shortcutPath = @"\Documents and Settings\All Users\Start Menu\Programs\TEP interrupter programmer.lnk";
+                if (File.Exists(shortcutPath))
+                    File.Delete(shortcutPath);
+            }
+            catch (Exception)
+            {
+            }
+
+            try
+            {
+                // Environment.UserName is the logon name of the account running this process, so
+                // only that account's profile is checked.
+                string shortcutPath = @"\Documents and Settings\" + Environment.UserName + @"\Start Menu\Programs\Contoso Instruments\TEP interrupter programmer.lnk";
+                if (File.Exists(shortcutPath))
+                    File.Delete(shortcutPath);
+            }
+            catch (Exception)
+            {
+            }
+
+            try
+            {
+                // This is the only catch that reports anything. All other failures above stay
+                // silent.
+                string shortcutPath = @"\Documents and Settings\" + Environment.UserName + @"\Start Menu\Programs\TEP interrupter programmer.lnk";
+                if (File.Exists(shortcutPath))
+                    File.Delete(shortcutPath);
+            }
+            catch
+            {
+                Console.WriteLine("Error in deleting start menu instance.");
+            }
+
+            // This message prints even when some deletions failed, because every error before it
+            // was swallowed.
+            Console.WriteLine("Clean up of old installations complete.");
+        }
+    }
+}
