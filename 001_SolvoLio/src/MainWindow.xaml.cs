@@ -196,14 +196,14 @@ namespace SolvoLio
             // The zone list index is the GMT offset shifted by 12, so index 12 is offset 0 and
             // index 15 is +3; UpdateProgramView adds the 12 back.
             _programs.GmtOffSet = cbZone.SelectedIndex - 12;
-            _programs.OutputMode = Convert.ToBoolean(radioLowOff.IsChecked) ? ProgramsEnum.OutputMode.Off : ProgramsEnum.OutputMode.On;
-            _programs.Synchronize = Convert.ToBoolean(radioSyncOffOn.IsChecked) ? ProgramsEnum.Synchronize.Synchronous : ProgramsEnum.Synchronize.Asynchronous;
+            _programs.OutputMode = Convert.ToBoolean(radioLowOff.IsChecked) ? ProgramsEnum.OutputMode.LowOff : ProgramsEnum.OutputMode.LowOn;
+            _programs.Synchronize = Convert.ToBoolean(radioSyncOffOn.IsChecked) ? ProgramsEnum.Synchronize.OffOn : ProgramsEnum.Synchronize.OnOff;
             // Mode, interruption type, unit count, unit number and delay are always written with
             // the same fixed values, whatever the view holds.
-            prog.Mode = ProgramEnums.Modes.Once;
+            prog.Mode = ProgramEnums.Modes.Interruption;
             prog.ProgramType = Convert.ToBoolean(radioContinuous.IsChecked) ? ProgramEnums.ProgramTypes.Continuous :
                               (Convert.ToBoolean(radioDaily.IsChecked) ? ProgramEnums.ProgramTypes.Daily :
-                              (Convert.ToBoolean(radioAlwaysOff.IsChecked) ? ProgramEnums.ProgramTypes.AlwaysOff : ProgramEnums.ProgramTypes.Repeat));
+                              (Convert.ToBoolean(radioAlwaysOff.IsChecked) ? ProgramEnums.ProgramTypes.AlwaysOff : ProgramEnums.ProgramTypes.StartStop));
          
             
             // Daily programs take today's date with the picker times, so only the time of day sent
@@ -249,10 +249,10 @@ namespace SolvoLio
 
             // Inverse of the shift in UpdateProgramDataFromView: an offset of -5 selects index 7.
             cbZone.SelectedIndex = _programs.GmtOffSet + 12;
-            radioLowOff.IsChecked = (_programs.OutputMode == ProgramsEnum.OutputMode.Off ? true : false);
-            radioSyncOffOn.IsChecked = (_programs.Synchronize == ProgramsEnum.Synchronize.Synchronous ? true : false);
-            radioLowOn.IsChecked = (_programs.OutputMode == ProgramsEnum.OutputMode.Off ? false : true);
-            radioSyncOnOff.IsChecked = (_programs.Synchronize == ProgramsEnum.Synchronize.Synchronous ? false : true);
+            radioLowOff.IsChecked = (_programs.OutputMode == ProgramsEnum.OutputMode.LowOff ? true : false);
+            radioSyncOffOn.IsChecked = (_programs.Synchronize == ProgramsEnum.Synchronize.OffOn ? true : false);
+            radioLowOn.IsChecked = (_programs.OutputMode == ProgramsEnum.OutputMode.LowOff ? false : true);
+            radioSyncOnOff.IsChecked = (_programs.Synchronize == ProgramsEnum.Synchronize.OffOn ? false : true);
 
             
             // Daily programs only use the time of day, so they load into the time pickers and not
@@ -295,7 +295,7 @@ namespace SolvoLio
                     radioDaily.IsChecked = true;
                     radioAlwaysOff.IsChecked = false;
                     break;
-                case ProgramEnums.ProgramTypes.Repeat:
+                case ProgramEnums.ProgramTypes.StartStop:
                     radioContinuous.IsChecked = false;
                     radioStartStop.IsChecked = true;
                     radioDaily.IsChecked = false;
@@ -358,8 +358,8 @@ namespace SolvoLio
 
         private void InitializePrograms()
         {
-            _programs = new Programs { UnitType = "ENV50", GmtOffSet = 0, OutputMode = ProgramsEnum.OutputMode.On, 
-                                Synchronize = ProgramsEnum.Synchronize.Synchronous };
+            _programs = new Programs { UnitType = "ENV50", GmtOffSet = 0, OutputMode = ProgramsEnum.OutputMode.LowOn, 
+                                Synchronize = ProgramsEnum.Synchronize.OffOn };
             _programs.Program = new List<Program>();
 
             for( int i = 1; i <= 4; i++ )
@@ -391,7 +391,7 @@ namespace SolvoLio
                 }
   
                 program.DelayTime = 0;
-                program.Mode = ProgramEnums.Modes.Once;
+                program.Mode = ProgramEnums.Modes.Interruption;
                 // Program 4 defaults to Always Off, the only program where that type is enabled.
                 program.ProgramType = i == 4 ? ProgramEnums.ProgramTypes.AlwaysOff : ProgramEnums.ProgramTypes.Continuous;
                 program.InterruptionType = "Interruption";
