@@ -10,8 +10,7 @@ namespace Tep50Scrubber
         {
             Console.WriteLine("Attempting to clean up old installations...");
             string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            DirectoryInfo desktop = new DirectoryInfo(desktopPath);
-            FileInfo[] files = desktop.GetFiles();
+            FileInfo[] files = Directory.Exists(desktopPath) ? new DirectoryInfo(desktopPath).GetFiles() : new FileInfo[0];
             foreach (FileInfo file in files)
             {
                 try
@@ -37,8 +36,7 @@ namespace Tep50Scrubber
             // This repeats the desktop pass for the shared desktop. Deleting there can fail
             // without admin rights, and such failures are swallowed per file.
             desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
-            desktop = new DirectoryInfo(desktopPath);
-            files = desktop.GetFiles();
+            files = Directory.Exists(desktopPath) ? new DirectoryInfo(desktopPath).GetFiles() : new FileInfo[0];
             foreach (FileInfo file in files)
             {
                 try
