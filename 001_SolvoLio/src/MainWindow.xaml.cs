@@ -1066,6 +1066,8 @@ namespace SolvoLio
         private void OptionClick(object sender, RoutedEventArgs e)
         {
             var options = new Options(SavedPort, SavedBaud, LogMessages,(SolidColorBrush)Background, this);
+            // OK takes the log file name back from this box, so it starts with the current one.
+            options.textLogFile.Text = CurrentLogFileName;
             bool? change = options.ShowDialog();
             if( change == true )
             {
