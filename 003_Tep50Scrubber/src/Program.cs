@@ -15,9 +15,9 @@ namespace Tep50Scrubber
             {
                 try
                 {
-                    // Matching is a case-insensitive substring test on the whole file name, so it
-                    // covers any file type on the desktop, not only shortcuts.
-                    if ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().Contains("tep")) && (!file.Name.ToLower().Contains("interrupter programmer")))
+                    // Only shortcuts are matched, by a case-insensitive test on the file name: "tep"
+                    // at its start, the other two names anywhere in it.
+                    if ((file.Extension.ToLower() != ".lnk") || ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().StartsWith("tep")) && (!file.Name.ToLower().Contains("interrupter programmer"))))
                         continue;
                     // This rebuilds the full path from the folder and the name, which gives the
                     // same result as file.FullName.
@@ -41,7 +41,7 @@ namespace Tep50Scrubber
             {
                 try
                 {
-                    if ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().Contains("tep")) && (!file.Name.ToLower().Contains("interrupter programmer")))
+                    if ((file.Extension.ToLower() != ".lnk") || ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().StartsWith("tep")) && (!file.Name.ToLower().Contains("interrupter programmer"))))
                         continue;
                     string path = Path.Combine(desktopPath, file.Name);
                     if (File.Exists(path))
@@ -62,10 +62,9 @@ namespace Tep50Scrubber
                 try
                 {
                     string shortcutPath = Path.Combine(programsPath, programName);
-                    // Directory.Delete without the recursive flag removes only an empty folder. A
-                    // folder that still holds links throws, and it is left in place silently.
+                    // The folder is deleted with the links it still holds.
                     if (Directory.Exists(shortcutPath))
-                        Directory.Delete(shortcutPath);
+                        Directory.Delete(shortcutPath, true);
                 }
                 catch (Exception)
                 {
@@ -76,7 +75,7 @@ namespace Tep50Scrubber
                 {
                     string shortcutPath = Path.Combine(programsPath, programName);
                     if (Directory.Exists(shortcutPath))
-                        Directory.Delete(shortcutPath);
+                        Directory.Delete(shortcutPath, true);
                 }
                 catch (Exception)
                 {
@@ -159,10 +158,9 @@ namespace Tep50Scrubber
             }
             try
             {
-                // These paths have no drive letter, so they resolve against the root of the
-                // current drive rather than a fixed drive. The link name used here differs from
-                // the names used in the loops above.
-                string shortcutPath = @"\Documents and Settings\All Users\Start Menu\Programs\Contoso Instruments\TEP interrupter programmer.lnk";
+                // These paths are on the system drive. The link name used here differs from the
+                // names used in the loops above.
+                string shortcutPath = Environment.GetEnvironmentVariable("SystemDrive") + @"\Documents and Settings\All Users\Start Menu\Programs\Contoso Instruments\TEP interrupter programmer.lnk";
                 if (File.Exists(shortcutPath))
                     File.Delete(shortcutPath);
             }
@@ -171,7 +169,7 @@ namespace Tep50Scrubber
             }
             try
             {
-                string shortcutPath = @"\Documents and Settings\All Users\Start Menu\Programs\TEP interrupter programmer.lnk";
+                string shortcutPath = Environment.GetEnvironmentVariable("SystemDrive") + @"\Documents and Settings\All Users\Start Menu\Programs\TEP interrupter programmer.lnk";
                 if (File.Exists(shortcutPath))
                     File.Delete(shortcutPath);
             }
@@ -183,7 +181,7 @@ namespace Tep50Scrubber
             {
                 // Environment.UserName is the logon name of the account running this process, so
                 // only that account's profile is checked.
-                string shortcutPath = @"\Documents and Settings\" + Environment.UserName + @"\Start Menu\Programs\Contoso Instruments\TEP interrupter programmer.lnk";
+                string shortcutPath = Environment.GetEnvironmentVariable("SystemDrive") + @"\Documents and Settings\" + Environment.UserName + @"\Start Menu\Programs\Contoso Instruments\TEP interrupter programmer.lnk";
                 if (File.Exists(shortcutPath))
                     File.Delete(shortcutPath);
             }
@@ -195,7 +193,7 @@ namespace Tep50Scrubber
             {
                 // This is the only catch that reports anything. All other failures above stay
                 // silent.
-                string shortcutPath = @"\Documents and Settings\" + Environment.UserName + @"\Start Menu\Programs\TEP interrupter programmer.lnk";
+                string shortcutPath = Environment.GetEnvironmentVariable("SystemDrive") + @"\Documents and Settings\" + Environment.UserName + @"\Start Menu\Programs\TEP interrupter programmer.lnk";
                 if (File.Exists(shortcutPath))
                     File.Delete(shortcutPath);
             }
