@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -42,6 +43,14 @@ namespace SolvoLio.Tests
         }
 
         [Fact]
+        public void SaveIntoMissingFolderFails()
+        {
+            var programs = new Programs { Program = new List<Program>() };
+
+            Assert.Equal(-1, programs.SerializePrograms(Path.Combine(_folder, "missing", "settings.mmx"), programs));
+        }
+
+        [Fact]
         public void FileThatIsNoProgramsDocumentGivesNull()
         {
             string file = Path.Combine(_folder, "other.mmx");
@@ -69,6 +78,23 @@ namespace SolvoLio.Tests
             Assert.Equal(new DateTime(2025, 1, 1, 6, 0, 0), first.StartDate);
             Assert.Equal(new DateTime(2025, 1, 1, 18, 0, 0), first.StopDate);
             Assert.Equal(5, first.OffTime);
+        }
+
+        [Fact]
+        public void OlderXmlFileIsReadWhereTheCultureWritesDecimalCommas()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Programs programs = OldPrograms.DeserializeOldPrograms(OldFile("Continuous", "Daily", "StartStop", "AlwaysOff"));
+
+                Assert.Equal(new DateTime(2025, 1, 1, 6, 0, 0), programs.Program[0].StartDate);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

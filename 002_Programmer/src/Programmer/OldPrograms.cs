@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -88,9 +89,10 @@ namespace Programmer
                         System.Xml.XmlNode programNode = nlPrograms[i - 1];
                         // Dates are stored as OLE Automation day numbers, where the integer part
                         // counts days and the fraction is the time of day, so 1.5 is noon on the
-                        // day after the base date.
-                        program.StartDate = DateTime.FromOADate(Double.Parse(programNode["StartDateTime"].InnerText));
-                        program.StopDate = DateTime.FromOADate(Double.Parse(programNode["StopDateTime"].InnerText));
+                        // day after the base date. The point is the decimal separator whatever
+                        // the machine's culture.
+                        program.StartDate = DateTime.FromOADate(Double.Parse(programNode["StartDateTime"].InnerText, CultureInfo.InvariantCulture));
+                        program.StopDate = DateTime.FromOADate(Double.Parse(programNode["StopDateTime"].InnerText, CultureInfo.InvariantCulture));
                         program.OnTime = Int32.Parse(programNode["OnTime"].InnerText);
                         program.OffTime = Int32.Parse(programNode["OffTime"].InnerText);
                         programs.Program.Add(program);

@@ -54,8 +54,7 @@ namespace Programmer
             return programs;
         }
         /// <summary>
-        /// Returns -1 when serialization fails and 0 otherwise, including when an IOException is
-        /// swallowed.
+        /// Returns -1 when the file cannot be written or serialization fails, and 0 otherwise.
         /// </summary>
         public Int32 SerializePrograms(string fileName, Programs programs)
         {
@@ -85,6 +84,11 @@ namespace Programmer
             }
             catch (IOException /*ex*/)
             {
+                result = -1;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                result = -1;
             }
             return result;
         }
