@@ -192,8 +192,11 @@ namespace SolvoLio
                         // filtered lines do not count as activity. A unit that only sends lines
                         // with brackets still raises the no-data warning.
                         EventTimer.Stop();
-                        _lb.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _lb.Items.Add(response)));
-                        _lb.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _lb.ScrollIntoView(response)));
+                        // The queued actions keep this line, since the next line received
+                        // overwrites the field before they run.
+                        var message = response;
+                        _lb.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _lb.Items.Add(message)));
+                        _lb.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _lb.ScrollIntoView(message)));
                         EventTimer.Start();
                     }
 
@@ -205,9 +208,12 @@ namespace SolvoLio
                     {
                         _status.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _status.Content = "Input Mode: Active for 15 seconds..."));
                         _remainingSeconds = 15;
-                        // Each matching line builds a new pair of timers without stopping the
-                        // earlier ones. Earlier timers keep their handlers and still fire, so two
-                        // input prompts within 15 seconds give overlapping countdowns.
+                        // Each matching line stops the earlier pair of timers and builds a new one,
+                        // so a second input prompt within 15 seconds starts the countdown again.
+                        if (InputTimer != null)
+                            InputTimer.Stop();
+                        if (DurationTimer != null)
+                            DurationTimer.Stop();
                         SetUpInputTimer();
                         SetUpDurationTimer();
                         InputTimer.Start();
@@ -226,9 +232,7 @@ namespace SolvoLio
             DurationTimer.Stop();
             DurationTimer.Enabled = false;
             InputTimer.Enabled = false;
-            // The timer objects are nulled here. KillTimers dereferences both without a null
-            // check, so calling it after this or before any input mode throws
-            // NullReferenceException.
+            // The timer objects are nulled here; KillTimers skips a timer that is null.
             DurationTimer = null;
 
             _read.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _read.IsEnabled = false));
@@ -315,10 +319,16 @@ namespace SolvoLio
 
         public void KillTimers()
         {
-            InputTimer.Stop();
-            InputTimer.Enabled = false;
-            DurationTimer.Stop();
-            DurationTimer.Enabled = false;
+            if (InputTimer != null)
+            {
+                InputTimer.Stop();
+                InputTimer.Enabled = false;
+            }
+            if (DurationTimer != null)
+            {
+                DurationTimer.Stop();
+                DurationTimer.Enabled = false;
+            }
             DurationTimer = null;
             
             _read.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _read.IsEnabled = false));

@@ -582,7 +582,7 @@ namespace SolvoLio
                 // pass uses a single program.
                 var buffer = i == 4 ? Programs.ConvertToBuffer(_programs) : Program.ConvertProgramToBuffer(_programs.Program[i], i + 1);
 
-                var bufferReceived = WritePort(buffer, i);
+                var bufferReceived = WritePort(buffer, i == 4 ? 0 : i + 1);
                 if( i == 4 )
                     newPrograms = Programs.ConvertToPrograms(bufferReceived);
                 else progs.Add(Program.ConvertBuffertoProgram(bufferReceived));
@@ -849,7 +849,10 @@ namespace SolvoLio
             if (NoReadErrors())
             {
                 UpdateProgramView(0);
+                // The handler is detached so that it does not save the view into the read data.
+                comboProgram.SelectionChanged -= comboProgram_SelectionChanged;
                 comboProgram.SelectedIndex = 0;
+                comboProgram.SelectionChanged += comboProgram_SelectionChanged;
                 SetBackgroundColor(Brushes.LightSteelBlue);
             }
             else
@@ -858,7 +861,9 @@ namespace SolvoLio
                 // restored, and Read and Update stay disabled until the unit is cycled again.
                 _programs = _previousPrograms;
                 UpdateProgramView(0);
+                comboProgram.SelectionChanged -= comboProgram_SelectionChanged;
                 comboProgram.SelectedIndex = 0;
+                comboProgram.SelectionChanged += comboProgram_SelectionChanged;
                 MessageBox.Show("An error was detected in the data read from the unit.\r\nThe previous program values will be displayed.\r\n\r\nPlease cycle the unit again to retrieve accurate data.", "Error in data read", MessageBoxButton.OK);
                 btnRead.IsEnabled = false;
                 btnUpdate.IsEnabled = false;
@@ -902,7 +907,10 @@ namespace SolvoLio
             InitializePage();
             WireHandlers();
             UpdateProgramView(0);
+            // The handler is detached so that it does not save the view into the defaults.
+            comboProgram.SelectionChanged -= comboProgram_SelectionChanged;
             comboProgram.SelectedIndex = 0;
+            comboProgram.SelectionChanged += comboProgram_SelectionChanged;
             lblSource2.Content = "Default";
             SetBackgroundColor(Brushes.CornflowerBlue);
         }
@@ -999,6 +1007,7 @@ namespace SolvoLio
                     toolTip.IsOpen = false;
                 }
                 toolTip = null;
+                timer.Stop();
                 timer = null;
             };
         }
@@ -1137,7 +1146,10 @@ namespace SolvoLio
 
         public void ExecutedCustomCommand( object sender, ExecutedRoutedEventArgs e )
         {
-            ReadUnitClick(sender, e);
+            // F2 comes here even while Read Unit is disabled, so it reads only when the menu
+            // item is enabled and no transfer is running.
+            if( menuRead.IsEnabled && !bw.IsBusy )
+                ReadUnitClick(sender, e);
         }
 
         public void CanExecuteCustomCommand( object sender, CanExecuteRoutedEventArgs e )

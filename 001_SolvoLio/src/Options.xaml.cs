@@ -42,12 +42,12 @@ namespace SolvoLio
         }
 
         /// <summary>
-        /// A null selection in either combo box throws here, before DialogResult is set.
+        /// A combo box with no selection leaves Port or Baud null, so the caller keeps its setting.
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            this.Port = this.comboPort.SelectedValue.ToString();
-            this.Baud = (int)this.comboBaud.SelectedValue;
+            this.Port = this.comboPort.SelectedValue as string;
+            this.Baud = (int?)this.comboBaud.SelectedValue;
             // LogFilename is only assigned on OK; after Cancel it stays null.
             this.LogFilename = this.textLogFile.Text.Trim();
             this.DialogResult = true;
