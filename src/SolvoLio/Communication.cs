@@ -57,7 +57,7 @@ namespace SolvoLio
             }
         }
 
-        public void SetCommLink(string portNum, int baud, ListBox listBox, Button read, Button update, Label status, MenuItem mread, MenuItem mupdate, Window main)
+        public void SetCommLink(string portName, int baud, ListBox listBox, Button read, Button update, Label status, MenuItem mread, MenuItem mupdate, Window main)
         {
 
             // The timer is armed before the port opens, so even a failed open still gets the
@@ -72,7 +72,7 @@ namespace SolvoLio
             _mread      = mread;
             _mupdate    = mupdate;
             _main       = main;
-            SetSerialPort(portNum, baud);
+            SetSerialPort(portName, baud);
 
             try
             {
@@ -93,7 +93,7 @@ namespace SolvoLio
 
         private void SetUpDelayTimer()
         {
-            var d = GetDelayTimer();
+            var d = GetLostSignalDelay();
             // Seconds to milliseconds. 300 becomes 300000 ms.
             EventTimer.Interval = d * 1000;
             _delay = d.ToString();
@@ -125,15 +125,15 @@ namespace SolvoLio
             GC.KeepAlive(DurationTimer);
         }
 
-        private static double GetDelayTimer()
+        private static double GetLostSignalDelay()
         {
-            double delayTimer;
+            double delay;
             var delayFromConfig = ConfigurationManager.AppSettings["LostSignalDelay"];
             // The value must be a whole number of seconds. A missing key, a decimal point or a
             // sign falls back to 300 s.
-            if (!double.TryParse(delayFromConfig, NumberStyles.Integer, null, out delayTimer))
-                delayTimer = 300;
-            return delayTimer;
+            if (!double.TryParse(delayFromConfig, NumberStyles.Integer, null, out delay))
+                delay = 300;
+            return delay;
         }
 
         private static string ReplaceNonPrintableCharacters(string s, char replaceWith)

@@ -69,8 +69,8 @@ namespace SolvoLio
         {
 
             // F2 triggers CustomRoutedCommand, which runs ReadUnitClick.
-            KeyGesture saveGesture = new KeyGesture(Key.F2);
-            CustomRoutedCommand.InputGestures.Add(saveGesture);
+            KeyGesture readGesture = new KeyGesture(Key.F2);
+            CustomRoutedCommand.InputGestures.Add(readGesture);
         }
 
         private void SaveSettings()
@@ -989,13 +989,13 @@ namespace SolvoLio
             ToolTip = null;
         }
 
-        private static void ShowToolTip(object sender, string message)
+        private static void ShowToolTip(Window window, string message)
         {
             var toolTip = new ToolTip();
             toolTip.Content = message;
-            toolTip.PlacementTarget = (Window)sender;
+            toolTip.PlacementTarget = window;
             toolTip.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;
-            ((Window)sender).ToolTip = toolTip;
+            window.ToolTip = toolTip;
             toolTip.IsOpen = true;
 
             // The tooltip closes after 5 seconds.

@@ -96,26 +96,26 @@ namespace SolvoLio
         /// </summary>
         private void LoadConfigList()
         {
-            MMPortConfiguration TempPort = ConfigurationManager.GetSection("MMConfig") as MMPortConfiguration;
-            if (TempPort != null)
+            MMPortConfiguration section = ConfigurationManager.GetSection("MMConfig") as MMPortConfiguration;
+            if (section != null)
             {
-                int PortCt = TempPort.CommPorts.Count;
+                int PortCt = section.CommPorts.Count;
                 for (int i = 0; i < PortCt; i++)
-                    this.Ports.Add(TempPort.CommPorts[i].Port);
+                    this.Ports.Add(section.CommPorts[i].Port);
 
-                int BaudCt = TempPort.BaudRates.Count;
+                int BaudCt = section.BaudRates.Count;
                 for (int i = 0; i < BaudCt; i++)
-                    this.BaudRates.Add(int.Parse(TempPort.BaudRates[i].Baud));
+                    this.BaudRates.Add(int.Parse(section.BaudRates[i].Baud));
             }
         }
 
-        private void PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void textLogFile_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Any key press restores the white background set while the box has focus.
             this.textLogFile.Background = Brushes.White;
         }
 
-        private void GotFocus(object sender, RoutedEventArgs e)
+        private void textLogFile_GotFocus(object sender, RoutedEventArgs e)
         {
             this.textLogFile.Background = Brushes.LightBlue;
         }
