@@ -230,23 +230,23 @@ namespace Programmer
             index++;
             
             //program start year
-            year = (int)buffer[index] + 2000;
+            year = buffer[index] + 2000;
             index++;
 
             //program start month 
-            month = (int)buffer[index];
+            month = buffer[index];
             index++;
 
             //program start day
-            day = (int)buffer[index];
+            day = buffer[index];
             index++;
 
             //program start hour
-            hour = (int)buffer[index];
+            hour = buffer[index];
             index++;
 
             //program start minute
-            minute = (int)buffer[index];
+            minute = buffer[index];
             index++;
 
             //program start second
@@ -261,7 +261,7 @@ namespace Programmer
             {
                 p.StartDate = new DateTime(year, month, day, hour, minute, second);
             }
-            catch (ArgumentOutOfRangeException e)
+            catch (ArgumentOutOfRangeException)
             {
                 p.StartDate = DateTime.Now;
             }
@@ -270,23 +270,23 @@ namespace Programmer
             index++;
             
             //program stop year
-            year = (int)buffer[index] + 2000;
+            year = buffer[index] + 2000;
             index++;
 
             //program stop month 
-            month = (int)buffer[index];
+            month = buffer[index];
             index++;
 
             //program stop day
-            day = (int)buffer[index];
+            day = buffer[index];
             index++;
 
             //program stop hour
-            hour = (int)buffer[index];
+            hour = buffer[index];
             index++;
 
             //program stop minute
-            minute = (int)buffer[index];
+            minute = buffer[index];
             index++;
 
             //program stop second
@@ -306,7 +306,7 @@ namespace Programmer
                 else
                     p.StopDate = stopDateTemp;
             }
-            catch (ArgumentOutOfRangeException e)
+            catch (ArgumentOutOfRangeException)
             {
                 // An invalid stop date becomes 30 years after the start.
                 p.StopDate = p.StartDate.AddYears(30);
@@ -315,33 +315,33 @@ namespace Programmer
             //on time MSB
             int time;
             // The two bytes rebuild the value, e.g. 0x01 and 0x2C give 256 + 44 = 300.
-            time = (int)buffer[index];
+            time = buffer[index];
             time = (time << 8);
             index++;
             //on time LSB
             int timeTemp;
-            timeTemp = (int)buffer[index];
+            timeTemp = buffer[index];
             // A byte value already lies in 0 to 255, so this mask leaves it unchanged.
             timeTemp = (timeTemp & 0xff);
             p.OnTime = time + timeTemp;
             index++;
 
             //off time MSB
-            time = (int)buffer[index];
-            time = (time <<= 8);
+            time = buffer[index];
+            time = (time << 8);
             index++;
             //off time LSB
-            timeTemp = (int)buffer[index];
+            timeTemp = buffer[index];
             timeTemp = timeTemp & 0xff;
             p.OffTime = time + timeTemp;
             index++;
 
             //delay time MSB
-            time = (int)buffer[index];
-            time = (time <<= 8);
+            time = buffer[index];
+            time = (time << 8);
             index++;
             //delay time LSB
-            timeTemp = (int)buffer[index];
+            timeTemp = buffer[index];
             timeTemp = timeTemp & 0xff;
             p.DelayTime = time + timeTemp;
             index++;

@@ -105,13 +105,13 @@ namespace Programmer
             b[1] = 0x00;
             b[2] = 0x10;
             b[3] = 0x00;
-            b[4] = (byte)(int)p.OutputMode;
-            b[5] = (byte)(int)p.Synchronize;
+            b[4] = (byte)p.OutputMode;
+            b[5] = (byte)p.Synchronize;
             // Sign-magnitude byte: the low seven bits hold the hour count and bit 7 marks a
             // negative offset, so -3 becomes 0x83.
-            SByte s = (SByte)(Math.Abs(p.GmtOffSet));
+            SByte s = (SByte)Math.Abs(p.GmtOffSet);
             if (p.GmtOffSet < 0)
-                s = (SByte)(s | ((Int32)0x80));
+                s = (SByte)(s | 0x80);
             b[6] = (byte)s;
             b[7] = 0x3E;
             return b;
@@ -122,7 +122,7 @@ namespace Programmer
             Programs p = new Programs();
             p.OutputMode = (ProgramsEnum.OutputMode)buffer[4];
             p.Synchronize = (ProgramsEnum.Synchronize)buffer[5];
-            Int32 j = (Int32)buffer[6];
+            Int32 j = buffer[6];
             // Reverses the sign-magnitude byte: 0x81 to 140 are negative offsets down to -12, 0 to
             // 12 stay positive, 13 to 0x80 fall back to 0, and values above 140 pass through
             // unchanged.
