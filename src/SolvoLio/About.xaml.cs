@@ -22,9 +22,7 @@ namespace SolvoLio
             InitializeComponent();
 
             System.Version version = Assembly.GetExecutingAssembly().GetName().Version;
-            int Major = version.Major;
-            int Minor = version.Minor;
-            this.lblVersion.Text = string.Format("Version {0}", Major + "." + Minor);
+            this.lblVersion.Text = string.Format("Version {0}.{1}", version.Major, version.Minor);
 
             // Open WPF view behind about dialog 
             this.Loaded += new RoutedEventHandler(Splash_Loaded);            
@@ -38,9 +36,7 @@ namespace SolvoLio
         {
             InitializeComponent();
             System.Version version = Assembly.GetExecutingAssembly().GetName().Version;
-            int Major = version.Major;
-            int Minor = version.Minor;
-            lblVersion.Text = string.Format("Version {0}", Major + "." + Minor);
+            lblVersion.Text = string.Format("Version {0}.{1}", version.Major, version.Minor);
         }
 
         private void OpenBATWeb(object sender, RequestNavigateEventArgs e)

@@ -81,7 +81,6 @@ namespace SolvoLio
             catch (UnauthorizedAccessException)
             {
                 var sb = new StringBuilder();
-                sb.Clear();
                 sb.Append("Communication port is being used by another process.\r\n\r\n");
                 sb.Append("Verify what port your unit is attached and\r\ngo to Options and choose that port.\r\n\r\n");
                 var w = (MainWindow)main;
@@ -287,8 +286,6 @@ namespace SolvoLio
 
             var w = (MainWindow)_main;
             var sb = new StringBuilder();
-            if(!IsInputMode)
-                sb.Clear();
             sb.Append("No data transmission has occurred for over " + _delay + " seconds.\r\n\r\n");
             sb.Append("Make sure unit is connected and powered up and click 'Ok'.\r\n\r\n");
             w.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => w.MessageBoxFromCommPort(sb.ToString(), "No data detected")));

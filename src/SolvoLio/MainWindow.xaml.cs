@@ -221,13 +221,10 @@ namespace SolvoLio
             }
             
 
-            Decimal dec;
-            dec = onUpDown.Value;
             // On and off times are kept in tenths of a second, so a spinner value of 9.0 is stored
             // as 90 and 2.5 as 25; any fraction below a tenth is truncated by the int cast.
-            prog.OnTime = (int)(dec * (Decimal)10);
-            dec = offUpDown.Value;
-            prog.OffTime = (int)(dec * (Decimal)10);
+            prog.OnTime = (int)(onUpDown.Value * 10);
+            prog.OffTime = (int)(offUpDown.Value * 10);
 
 
             _programs.Program[program].InterruptionType = "Interruption";
@@ -249,10 +246,10 @@ namespace SolvoLio
 
             // Inverse of the shift in UpdateProgramDataFromView: an offset of -5 selects index 7.
             cbZone.SelectedIndex = _programs.GmtOffSet + 12;
-            radioLowOff.IsChecked = (_programs.OutputMode == ProgramsEnum.OutputMode.LowOff ? true : false);
-            radioSyncOffOn.IsChecked = (_programs.Synchronize == ProgramsEnum.Synchronize.OffOn ? true : false);
-            radioLowOn.IsChecked = (_programs.OutputMode == ProgramsEnum.OutputMode.LowOff ? false : true);
-            radioSyncOnOff.IsChecked = (_programs.Synchronize == ProgramsEnum.Synchronize.OffOn ? false : true);
+            radioLowOff.IsChecked = _programs.OutputMode == ProgramsEnum.OutputMode.LowOff;
+            radioSyncOffOn.IsChecked = _programs.Synchronize == ProgramsEnum.Synchronize.OffOn;
+            radioLowOn.IsChecked = _programs.OutputMode != ProgramsEnum.OutputMode.LowOff;
+            radioSyncOnOff.IsChecked = _programs.Synchronize != ProgramsEnum.Synchronize.OffOn;
 
             
             // Daily programs only use the time of day, so they load into the time pickers and not
@@ -276,8 +273,8 @@ namespace SolvoLio
             }
 
             // Stored tenths become seconds for display: 90 shows as 9.0 and 120 as 12.0.
-            onUpDown.Value = (decimal)prog.OnTime / 10.0m;
-            offUpDown.Value = (decimal)prog.OffTime / 10.0m;
+            onUpDown.Value = prog.OnTime / 10.0m;
+            offUpDown.Value = prog.OffTime / 10.0m;
 
             // The four type radios are set explicitly because their Checked handlers may be
             // unwired at this point, for example during a read, and could not clear the others.
@@ -502,7 +499,7 @@ namespace SolvoLio
             var bfr = new byte[buffer.Length + 1];
             // Up to buffer.Length + 1 bytes are requested so the extra byte in front of the global
             // reply fits; the count returned is not checked.
-            int progLength = CommPort.Read(bfr, 0, buffer.Length + 1);
+            CommPort.Read(bfr, 0, buffer.Length + 1);
             Thread.Sleep(100);
 
             var progArray = new byte[buffer.Length];
@@ -542,13 +539,12 @@ namespace SolvoLio
             CommPort.Write(cmd, 0, cmd.Length);
             Thread.Sleep(300);
 
-            int bytesRead;
             // The global reply is 9 bytes and its first byte is dropped, leaving the 8 bytes the
             // globals parser receives.
             if (prog == 0)
             {
                 var temp = new byte[9];
-                bytesRead = CommPort.Read(temp, 0, 9);
+                CommPort.Read(temp, 0, 9);
                 var data = new byte[8];
                 for (var i = 1; i < 9; i++) data[i - 1] = temp[i];
                 return data;
@@ -557,7 +553,7 @@ namespace SolvoLio
             // Program replies are a fixed 27 bytes. GetPrograms relies on this length to tell
             // program blocks from the 8-byte global block.
             var data2 = new byte[27];
-            bytesRead = CommPort.Read(data2, 0, 27);
+            CommPort.Read(data2, 0, 27);
             return data2;
         }
 
@@ -636,7 +632,7 @@ namespace SolvoLio
                     // slot, not into the newly selected one.
                     program = Int32.Parse(e.RemovedItems[0].ToString().Substring(8)) - 1;
                 }
-                catch (IndexOutOfRangeException ex) { }
+                catch (IndexOutOfRangeException) { }
 
                 UpdateProgramDataFromView(program);
 
@@ -1061,7 +1057,7 @@ namespace SolvoLio
                     bool? result = dlg.ShowDialog(); // Show save file dialog box
                     if( result == true ) SaveProgramSettings(dlg.FileName);
                 }
-                catch(ArgumentException ae) {}
+                catch(ArgumentException) {}
             }
         }
         
