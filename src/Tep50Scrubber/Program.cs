@@ -19,14 +19,11 @@ namespace Tep50Scrubber
                     // at its start, the other two names anywhere in it.
                     if ((file.Extension.ToLower() != ".lnk") || ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().StartsWith("tep")) && (!file.Name.ToLower().Contains("interrupter programmer"))))
                         continue;
-                    // This rebuilds the full path from the folder and the name, which gives the
-                    // same result as file.FullName.
-                    string path = Path.Combine(desktopPath, file.Name);
                     // File.Exists returns false for paths it cannot access, so the delete is only
                     // tried on visible files. Any exception from the delete is swallowed so the
                     // loop carries on with the next file.
-                    if (File.Exists(path))
-                        File.Delete(path);
+                    if (File.Exists(file.FullName))
+                        File.Delete(file.FullName);
                 }
                 catch (Exception)
                 {
@@ -43,9 +40,8 @@ namespace Tep50Scrubber
                 {
                     if ((file.Extension.ToLower() != ".lnk") || ((!file.Name.ToLower().Contains("esprog")) && (!file.Name.ToLower().StartsWith("tep")) && (!file.Name.ToLower().Contains("interrupter programmer"))))
                         continue;
-                    string path = Path.Combine(desktopPath, file.Name);
-                    if (File.Exists(path))
-                        File.Delete(path);
+                    if (File.Exists(file.FullName))
+                        File.Delete(file.FullName);
                 }
                 catch (Exception)
                 {
@@ -100,9 +96,6 @@ namespace Tep50Scrubber
                         File.Delete(shortcutPath);
 
                     programsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms);
-                    // The name is reassigned to the same value it already holds, so it matches
-                    // what was set above.
-                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
                     shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
                     if (File.Exists(shortcutPath))
                         File.Delete(shortcutPath);
@@ -111,7 +104,6 @@ namespace Tep50Scrubber
                         File.Delete(shortcutPath);
 
                     programsPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
                     shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
                     if (File.Exists(shortcutPath))
                         File.Delete(shortcutPath);
@@ -120,7 +112,6 @@ namespace Tep50Scrubber
                         File.Delete(shortcutPath);
 
                     programsPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
                     shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
                     if (File.Exists(shortcutPath))
                         File.Delete(shortcutPath);
@@ -129,7 +120,6 @@ namespace Tep50Scrubber
                         File.Delete(shortcutPath);
 
                     programsPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
-                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
                     shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
                     if (File.Exists(shortcutPath))
                         File.Delete(shortcutPath);
@@ -144,7 +134,6 @@ namespace Tep50Scrubber
                         File.Delete(shortcutPath);
 
                     programsPath = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
-                    programName = programType == 0 ? "Interrupter Programmer.lnk" : "TEP50 Programmer.lnk";
                     shortcutPath = Path.Combine(programsPath, "Contoso Instruments", programName);
                     if (File.Exists(shortcutPath))
                         File.Delete(shortcutPath);
